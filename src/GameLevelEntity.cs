@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class GameLevelEntity
+{
+    public int NLevel;
+    public string[] Words;
+}
