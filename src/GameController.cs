@@ -1,4 +1,3 @@
-using Assets.Scripts.Chest;
 using Assets.Scripts.General;
 using Uween;
 using System;

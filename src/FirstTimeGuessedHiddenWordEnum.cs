@@ -1,0 +1,6 @@
+public enum FirstTimeGuessedHiddenWordEnum
+{
+    No,
+    First,
+    After
+}

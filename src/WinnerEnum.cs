@@ -1,0 +1,7 @@
+public enum WinnerEnum
+{
+    Pending,
+    Tie,
+    You,
+    Opponent
+}
