@@ -408,6 +408,7 @@ public class GameStateScript : MonoBehaviour
                             this.GameState.CurrentLanguage = this.GetSystemLanguageByName(sp[0]);
                             this.GameStateByLanguage.CurrentLevelIndex = Convert.ToInt32(sp[1]);
                             this.GameState.CurrentCoins = Convert.ToInt32(sp[2]);
+                            this.InitializeLevel(true);
                             this.SaveGameState();
                             this.SaveGameStateByLanguage();
                         }
