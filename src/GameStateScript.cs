@@ -766,6 +766,7 @@ public class GameStateScript : MonoBehaviour
             if (pWords == -1)
             {
                 pWords = pPoints;
+                winnerPIndex = GetParticipantIdIndex(matchState, participant.ParticipantId);
             }
             else if (pPoints > pWords)
             {

@@ -44,6 +44,8 @@ namespace GooglePlayGames
             PlayGamesServer.Deliver(config);
         }
 
+        internal void Deliver() { PlayGamesServer.Deliver(config); }
+
         public void SignOut() { PlayGamesServer.SignOut(); }
 
         public void ReportProgress(string achievementID, double progress, Action<bool> callback)
@@ -117,7 +119,11 @@ namespace GooglePlayGames
         public static void SetAchievements(IEnumerable<string> ids) { achievementIds = ids.ToList(); }
 
         /// <summary>The phone's Google account becomes this player.</summary>
-        public static void SwitchPlayer(string name) { CurrentPlayer = name; }
+        public static void SwitchPlayer(string name)
+        {
+            CurrentPlayer = name;
+            PlayGamesPlatform.Instance.Deliver();
+        }
 
         /// <summary>Forgets every player, match and score.</summary>
         public static void Reset()

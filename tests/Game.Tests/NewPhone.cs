@@ -49,7 +49,7 @@ static class NewPhone
     public static void Tap(string name)
     {
         string failed = GameHost.Tap(name);
-        Xunit.Assert.True(failed == null, failed);
+        Xunit.Assert.True(failed == null, failed + "\n" + GameHost.Screen());
     }
 
     public static string Drag(string word)
