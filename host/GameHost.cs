@@ -123,6 +123,10 @@ public static class GameHost
             string name = text.name == "Text" ? text.transform.parent.name : text.name;
             sb.AppendLine(name + ": " + text.text.Replace("\n", " "));
         }
+        foreach (ToggleButtonScript toggle in UnityEngine.Object.FindObjectsOfType<ToggleButtonScript>().Where(t => OnScreen(t.gameObject)))
+        {
+            sb.AppendLine(toggle.name + ": " + (toggle.Checked ? "on" : "off"));
+        }
         GameObject scope = popup == null ? GameObject.Find("Canvas") : Objects().First(g => g.name == popup + "(Clone)");
         sb.AppendLine("buttons: " + string.Join(" ", scope.GetComponentsInChildren<Button>().Where(b => OnScreen(b.gameObject) && (popup != null || !InPopup(b.transform))).Select(b => b.name)));
         return sb.ToString();

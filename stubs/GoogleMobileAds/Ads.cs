@@ -14,11 +14,7 @@ namespace GoogleMobileAds.Api
         }
     }
 
-    public class Reward : EventArgs
-    {
-        public string Type;
-        public double Amount;
-    }
+    public class Reward : EventArgs { }
 
     public static class MobileAds
     {
@@ -34,19 +30,10 @@ namespace GoogleMobileAds.Api
 
     public class BannerView
     {
-        public bool Visible { get; private set; }
         public BannerView(string adUnitId) { }
         public void LoadAd(AdRequest request) { }
-        public void Show()
-        {
-            Visible = true;
-            MobileAds.Record("banner shown");
-        }
-        public void Hide()
-        {
-            Visible = false;
-            MobileAds.Record("banner hidden");
-        }
+        public void Show() { MobileAds.Record("banner shown"); }
+        public void Hide() { MobileAds.Record("banner hidden"); }
     }
 
     public class InterstitialAd
@@ -82,7 +69,7 @@ namespace GoogleMobileAds.Api
             if (!loaded) return;
             loaded = false;
             MobileAds.Record("rewarded video shown");
-            if (OnAdRewarded != null) OnAdRewarded(this, new Reward { Type = "coins", Amount = 1 });
+            if (OnAdRewarded != null) OnAdRewarded(this, new Reward());
             if (OnAdClosed != null) OnAdClosed(this, EventArgs.Empty);
         }
     }

@@ -15,7 +15,6 @@ namespace GooglePlayGames.BasicApi.Multiplayer
     {
         public string InvitationId { get; internal set; }
         public Participant Inviter { get; internal set; }
-        public uint Variant { get; internal set; }
     }
 
     public class TurnBasedMatch
@@ -30,7 +29,6 @@ namespace GooglePlayGames.BasicApi.Multiplayer
         public string SelfParticipantId { get; internal set; }
         public Participant Self { get { return Participants.Find(p => p.ParticipantId == SelfParticipantId); } }
         public uint AvailableAutomatchSlots { get; internal set; }
-        public uint Variant { get; internal set; }
         public MatchStatus Status { get; internal set; }
         public MatchTurnStatus TurnStatus { get; internal set; }
     }
@@ -40,12 +38,10 @@ namespace GooglePlayGames.BasicApi.Multiplayer
         public enum ParticipantResult { Unset = -1, None = 0, Win = 1, Loss = 2, Tie = 3 }
 
         internal Dictionary<string, ParticipantResult> results = new Dictionary<string, ParticipantResult>();
-        internal Dictionary<string, uint> placements = new Dictionary<string, uint>();
 
         public void SetParticipantResult(string participantId, ParticipantResult result, uint placement)
         {
             results[participantId] = result;
-            placements[participantId] = placement;
         }
 
         public ParticipantResult GetResultFor(string participantId)

@@ -33,8 +33,6 @@ namespace GooglePlayGames
 
         public bool authenticated { get { return PlayGamesServer.SignedIn; } }
 
-        public string userName { get { return PlayGamesServer.CurrentPlayer; } }
-
         public string id { get { return PlayGamesServer.CurrentPlayer; } }
 
         public void Authenticate(Action<bool> callback)
@@ -59,8 +57,6 @@ namespace GooglePlayGames
 
         public void ShowAchievementsUI() { PlayGamesServer.Show(PlayGamesServer.AchievementsText()); }
 
-        public void ShowLeaderboardUI() { }
-
         public void ShowLeaderboardUI(string leaderboardId) { PlayGamesServer.Show(PlayGamesServer.LeaderboardText(leaderboardId)); }
 
         internal void Notify(Invitation invitation, TurnBasedMatch match)
@@ -77,7 +73,6 @@ namespace GooglePlayGames
         {
             public string id { get; set; }
             public bool completed { get; set; }
-            public double percentCompleted { get { return completed ? 100 : 0; } }
         }
 
         internal class Match
@@ -213,7 +208,6 @@ namespace GooglePlayGames
                 Participants = m.Players.Select(p => new Participant { ParticipantId = m.Pid(p), DisplayName = p }).ToList(),
                 SelfParticipantId = m.Players.Contains(player) ? m.Pid(player) : null,
                 AvailableAutomatchSlots = m.OpenSlot ? 1u : 0u,
-                Variant = m.Variant,
                 Status = m.Status,
                 TurnStatus = turn,
             };
@@ -221,7 +215,7 @@ namespace GooglePlayGames
 
         static Invitation InvitationOf(Match m)
         {
-            return new Invitation { InvitationId = m.Id, Inviter = View(m, m.Players[0]).Participants[0], Variant = m.Variant };
+            return new Invitation { InvitationId = m.Id, Inviter = View(m, m.Players[0]).Participants[0] };
         }
 
         // Something of player's changed: the delegate hears of it when player is on the phone and

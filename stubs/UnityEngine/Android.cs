@@ -20,8 +20,6 @@ namespace UnityEngine
 
         public T Call<T>(string methodName, params object[] args) { return Wrap<T>(Invoke(target, methodName, args)); }
 
-        public void Call(string methodName, params object[] args) { Invoke(target, methodName, args); }
-
         protected object Invoke(object on, string methodName, object[] args)
         {
             for (int i = 0; i < args.Length; i++)

@@ -115,8 +115,6 @@ namespace UnityEngine
             if (value) Player.Awaken(this);
         }
 
-        public bool CompareTag(string t) { return tag == t; }
-
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
         public Component AddComponent(Type type)
@@ -257,8 +255,6 @@ namespace UnityEngine
             set { localPosition = parentRef == null ? value : value - parentRef.position; }
         }
 
-        public void SetParent(Transform newParent) { SetParent(newParent, true); }
-
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             Vector3 world = position;
@@ -271,7 +267,6 @@ namespace UnityEngine
         }
 
         public Vector3 TransformPoint(float x, float y, float z) { return position + new Vector3(x, y, z); }
-        public Vector3 TransformPoint(Vector3 point) { return position + point; }
         public Vector3 InverseTransformPoint(Vector3 point) { return point - position; }
 
         public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }

@@ -69,7 +69,7 @@ namespace UnityEngine
             timers.Clear();
             coroutines.Clear();
             pendingScene = null;
-            Input.Clear();
+            Input.EndFrame();
         }
 
         internal static void RequestScene(string name) { pendingScene = name; }
@@ -292,21 +292,19 @@ namespace UnityEngine
     /// <summary>Set by host/ for one frame: mouse button 0, its position, the Escape key.</summary>
     public static class Input
     {
-        static bool down, up, held, escape;
+        static bool down, up, escape;
         public static Vector3 mousePosition;
 
         public static bool GetMouseButtonDown(int button) { return button == 0 && down; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && up; }
-        public static bool GetMouseButton(int button) { return button == 0 && held; }
         public static bool GetKeyDown(KeyCode key) { return key == KeyCode.Escape && escape; }
 
-        public static void Press(Vector3 position) { mousePosition = position; down = held = true; }
+        public static void Press(Vector3 position) { mousePosition = position; down = true; }
         public static void Move(Vector3 position) { mousePosition = position; }
-        public static void Release() { up = true; held = false; }
+        public static void Release() { up = true; }
         public static void PressEscape() { escape = true; }
 
         internal static void EndFrame() { down = up = escape = false; }
-        internal static void Clear() { EndFrame(); held = false; }
     }
 }
 

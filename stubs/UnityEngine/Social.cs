@@ -8,7 +8,6 @@ namespace UnityEngine.SocialPlatforms
     {
         void Authenticate(Action<bool> callback);
         bool authenticated { get; }
-        string userName { get; }
         string id { get; }
     }
 
@@ -16,7 +15,6 @@ namespace UnityEngine.SocialPlatforms
     {
         string id { get; }
         bool completed { get; }
-        double percentCompleted { get; }
     }
 
     public interface ISocialPlatform
@@ -26,7 +24,6 @@ namespace UnityEngine.SocialPlatforms
         void ReportScore(long score, string board, Action<bool> callback);
         void LoadAchievements(Action<IAchievement[]> callback);
         void ShowAchievementsUI();
-        void ShowLeaderboardUI();
     }
 
     class NoPlatform : ISocialPlatform, ILocalUser
@@ -34,13 +31,11 @@ namespace UnityEngine.SocialPlatforms
         public ILocalUser localUser { get { return this; } }
         public void Authenticate(Action<bool> callback) { callback(false); }
         public bool authenticated { get { return false; } }
-        public string userName { get { return string.Empty; } }
         public string id { get { return string.Empty; } }
         public void ReportProgress(string achievementID, double progress, Action<bool> callback) { callback(false); }
         public void ReportScore(long score, string board, Action<bool> callback) { callback(false); }
         public void LoadAchievements(Action<IAchievement[]> callback) { callback(new IAchievement[0]); }
         public void ShowAchievementsUI() { }
-        public void ShowLeaderboardUI() { }
     }
 }
 

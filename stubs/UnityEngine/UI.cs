@@ -12,7 +12,6 @@ namespace UnityEngine
     {
         Color color = Color.white;
         public void SetColor(Color c) { color = c; }
-        public Color GetColor() { return color; }
     }
 }
 
