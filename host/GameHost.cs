@@ -79,7 +79,7 @@ public static class GameHost
         Player.Frame();
         GameObject word = GameObject.Find("txtCurrentWord");
         string feedback = null;
-        if (word != null && GameHost.Popup() == null)
+        if (word != null && GameObject.Find("pnlCurrentWord") != null && GameHost.Popup() == null)
         {
             Text text = word.GetComponent<Text>();
             Color c = text.color;
