@@ -41,6 +41,18 @@ public class StartAndComponentsTests
     }
 
     [Fact]
+    public void SavedWordStatesThatDoNotFitTheLevelAreRebuilt()
+    {
+        NewPhone.Start();
+        NewPhone.State.GameStateByLanguage.WordStates[0].Word = "XYZ";
+        NewPhone.State.GameStateByLanguage.WordStates[1].Guessed = true;
+        NewPhone.State.SaveGameStateByLanguage();
+        GameHost.Start();
+        Assert.Equal(NewPhone.Words, NewPhone.State.GameStateByLanguage.WordStates.Select(w => w.Word));
+        Assert.DoesNotContain(NewPhone.State.GameStateByLanguage.WordStates, w => w.Guessed);
+    }
+
+    [Fact]
     public void AnalyticsSendNothingBeforeInitializeAndDropRepeatedProgression()
     {
         NewPhone.Start(askConsent: true);
@@ -57,6 +69,11 @@ public class StartAndComponentsTests
         sent["Start-English-Level 0001"] = DateTime.Now.AddSeconds(-31);
         AnalyticsWrapper.NewProgressionEvent(GAProgressionStatus.Start, "English", "Level 0001", 180);
         Assert.Equal(2, GameAnalytics.Events.Count(e => e.StartsWith("Progression:")));
+
+        sent["Start-English-Level 0001"] = DateTime.Now.AddSeconds(-20);
+        AnalyticsWrapper.NewProgressionEvent(GAProgressionStatus.Start, "English", "Level 0001", 170);
+        Assert.Equal(2, GameAnalytics.Events.Count(e => e.StartsWith("Progression:")));
+        Assert.True(DateTime.Now.Subtract((DateTime)sent["Start-English-Level 0001"]).TotalSeconds < 1);
     }
 
     static GameObject WithChildImage(string name)
