@@ -1,5 +1,5 @@
 // Stand-in for the phone's local notifications (Unity.Notifications.Android): scheduled
-// notifications are kept in a list; nothing is shown.
+// notifications are kept in a list and printed; nothing is shown.
 using System;
 using System.Collections.Generic;
 
@@ -21,7 +21,7 @@ namespace Unity.Notifications.Android
         public static int SendNotification(AndroidNotification notification, string channelId)
         {
             Scheduled[++lastId] = notification;
-            UnityEngine.Debug.Log("Notification scheduled at " + notification.FireTime + ": " + notification.Title);
+            Console.WriteLine("Notification scheduled at " + notification.FireTime.ToString("yyyy-MM-dd HH:mm") + ": " + notification.Title);
             return lastId;
         }
 
