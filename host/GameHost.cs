@@ -113,7 +113,9 @@ public static class GameHost
         GameObject solutions = GameObject.Find("pnlSolutions");
         if (board != null)
         {
-            sb.AppendLine("board: " + string.Join(" ", board.GetComponentsInChildren<Transform>().Where(t => t.tag == "Letter").Select(t => t.GetComponentInChildren<Text>().text)));
+            // Clockwise round the wheel from the top.
+            sb.AppendLine("board: " + string.Join(" ", board.GetComponentsInChildren<Transform>().Where(t => t.tag == "Letter")
+                .OrderBy(t => (Math.Atan2(t.localPosition.x, t.localPosition.y) + 2 * Math.PI) % (2 * Math.PI)).Select(t => t.GetComponentInChildren<Text>().text)));
             sb.AppendLine("words: " + string.Join(" ", solutions.GetComponentsInChildren<WordScript>().Select(w => string.Concat(w.GetComponentsInChildren<Text>().Take(w.word.Length).Select(t => t.text == string.Empty ? "_" : t.text)))));
         }
         foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>())
