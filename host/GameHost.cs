@@ -35,11 +35,12 @@ public static class GameHost
         return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject);
     }
 
-    /// <summary>The popup in view, or null.</summary>
+    /// <summary>The popup in view, the last opened when there are more, or null.</summary>
     public static string Popup()
     {
-        GameObject popup = Objects().FirstOrDefault(g => IsPopup(g.transform) && OnScreen(g));
-        return popup == null ? null : popup.name.Replace("(Clone)", string.Empty);
+        List<string> popups = Objects().Where(g => IsPopup(g.transform) && OnScreen(g)).Select(g => g.name.Replace("(Clone)", string.Empty)).ToList();
+        BaseController controller = UnityEngine.Object.FindObjectOfType<BaseController>();
+        return popups.FirstOrDefault(p => controller != null && controller.IsPopupOpen(p)) ?? popups.FirstOrDefault();
     }
 
     /// <summary>A tap on the active button of that name that is on the screen.</summary>

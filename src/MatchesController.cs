@@ -69,7 +69,7 @@ public class MatchesController : BaseController
         }
 
         Vector2 size = pnlMatchesList.GetComponent<RectTransform>().sizeDelta;
-        pnlMatchesList.GetComponent<RectTransform>().sizeDelta = new Vector2(size.x, pnlMatchesList.transform.childCount * 100);
+        pnlMatchesList.GetComponent<RectTransform>().sizeDelta = new Vector2(size.x, (GameStateScript.Instance.AllInvitations.Count + GameStateScript.Instance.AllMatches.Count) * 100);
     }
 
     Button AddMatchItem(GameObject pnlMatchesList, GameObject pnlMatchItem, string itemName, string opponentName, string state)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -83,6 +84,7 @@ public class SingletonController : MonoBehaviour, IStoreListener
         RewardBasedVideoAd.Instance.OnAdClosed += this.HandleRewardBasedVideoClosed;
         this.RequestInterstitialIfNeeded();
         this.RequestRewardBasedVideoIfNeeded();
+        AndroidNotificationCenter.RegisterNotificationChannel(new AndroidNotificationChannel("reminder", "Reminder", "Reminds to come back and play", Importance.Default));
     }
 
     private void Update()
@@ -299,8 +301,20 @@ public class SingletonController : MonoBehaviour, IStoreListener
     public void ShareScreenshotWithText(string text)
     {
         string fileName = "screenshot.png";
+        string filePath = Path.Combine(Application.persistentDataPath, fileName);
+        File.Delete(filePath);
         ScreenCapture.CaptureScreenshot(fileName);
-        new NativeShare().AddFile(Path.Combine(Application.persistentDataPath, fileName)).SetText(text).Share();
+        StartCoroutine(this.ShareScreenshotWhenWritten(filePath, text));
+    }
+
+    private IEnumerator ShareScreenshotWhenWritten(string filePath, string text)
+    {
+        // The screenshot is written at the end of the frame.
+        while (!File.Exists(filePath))
+        {
+            yield return null;
+        }
+        new NativeShare().AddFile(filePath).SetText(text).Share();
     }
 
     public void SetDelayedNotification()

@@ -33,8 +33,6 @@ namespace GooglePlayGames
 
         public bool authenticated { get { return PlayGamesServer.SignedIn; } }
 
-        public string id { get { return PlayGamesServer.CurrentPlayer; } }
-
         public void Authenticate(Action<bool> callback)
         {
             PlayGamesServer.SignIn();

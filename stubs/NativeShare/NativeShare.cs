@@ -16,8 +16,14 @@ public class NativeShare
         return this;
     }
 
+    /// <summary>A path with no file is not attached, as on the phone.</summary>
     public NativeShare AddFile(string filePath)
     {
+        if (!System.IO.File.Exists(filePath))
+        {
+            System.Console.WriteLine("Share: no file at " + filePath + ", not attached");
+            return this;
+        }
         file = filePath;
         return this;
     }

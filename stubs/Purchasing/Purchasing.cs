@@ -18,7 +18,6 @@ namespace UnityEngine.Purchasing
     public class ProductDefinition
     {
         public string id;
-        public ProductType type;
     }
 
     public class ProductMetadata
@@ -33,7 +32,6 @@ namespace UnityEngine.Purchasing
         public ProductMetadata metadata = new ProductMetadata();
         public bool availableToPurchase = true;
         public string receipt;
-        public string transactionID;
     }
 
     public class ProductCollection
@@ -76,7 +74,7 @@ namespace UnityEngine.Purchasing
 
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
-            products.all.Add(new Product { definition = new ProductDefinition { id = id, type = type } });
+            products.all.Add(new Product { definition = new ProductDefinition { id = id } });
             return this;
         }
     }
@@ -102,8 +100,7 @@ namespace UnityEngine.Purchasing
                     return;
                 }
                 payNext = false;
-                product.transactionID = Guid.NewGuid().ToString();
-                product.receipt = "{\"Store\":\"GooglePlay\",\"TransactionID\":\"" + product.transactionID + "\"}";
+                product.receipt = "{\"Store\":\"GooglePlay\",\"TransactionID\":\"" + Guid.NewGuid() + "\"}";
                 listener.ProcessPurchase(new PurchaseEventArgs { purchasedProduct = product });
             }
         }

@@ -69,9 +69,6 @@ namespace UnityEngine
         /// <summary>The extras of the intent that started the game.</summary>
         public static Dictionary<string, string> Extras = new Dictionary<string, string>();
 
-        /// <summary>Whether Google Play services are installed (they are on this phone).</summary>
-        public static bool PlayServicesInstalled = true;
-
         public class UnityPlayer
         {
             public static Activity currentActivity = new Activity();
@@ -100,9 +97,8 @@ namespace UnityEngine
         public class GoogleApiAvailability
         {
             public const int SUCCESS = 0;
-            public const int SERVICE_MISSING = 1;
             public static GoogleApiAvailability getInstance() { return new GoogleApiAvailability(); }
-            public int isGooglePlayServicesAvailable(Activity context) { return PlayServicesInstalled ? SUCCESS : SERVICE_MISSING; }
+            public int isGooglePlayServicesAvailable(Activity context) { return SUCCESS; }
         }
     }
 }

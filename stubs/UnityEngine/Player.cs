@@ -98,6 +98,7 @@ namespace UnityEngine
                 if (b.started) Send(b, "OnGUI");
             }
             Input.EndFrame();
+            ScreenCapture.EndFrame();
             ProcessDestroy();
             if (pendingScene != null)
             {
@@ -106,7 +107,6 @@ namespace UnityEngine
                 LoadScene(name);
             }
             clock += TimeStep;
-            Time.time = (float)clock;
         }
 
         public static void Run(float seconds)
@@ -284,7 +284,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime = Player.TimeStep;
-        public static float time;
     }
 
     public enum KeyCode { None = 0, Escape = 27 }

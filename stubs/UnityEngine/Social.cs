@@ -8,7 +8,6 @@ namespace UnityEngine.SocialPlatforms
     {
         void Authenticate(Action<bool> callback);
         bool authenticated { get; }
-        string id { get; }
     }
 
     public interface IAchievement
@@ -31,7 +30,6 @@ namespace UnityEngine.SocialPlatforms
         public ILocalUser localUser { get { return this; } }
         public void Authenticate(Action<bool> callback) { callback(false); }
         public bool authenticated { get { return false; } }
-        public string id { get { return string.Empty; } }
         public void ReportProgress(string achievementID, double progress, Action<bool> callback) { callback(false); }
         public void ReportScore(long score, string board, Action<bool> callback) { callback(false); }
         public void LoadAchievements(Action<IAchievement[]> callback) { callback(new IAchievement[0]); }

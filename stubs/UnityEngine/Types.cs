@@ -15,11 +15,9 @@ namespace UnityEngine
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
         public static Vector2 one { get { return new Vector2(1, 1); } }
-        public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
         public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
         public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-        public override string ToString() { return string.Format("({0:0.0}, {1:0.0})", x, y); }
     }
 
     public struct Vector3
@@ -91,7 +89,7 @@ namespace UnityEngine
 
     public enum SystemLanguage { English = 10, French = 14, German = 15, Italian = 21, Spanish = 34, Unknown = 42 }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
@@ -217,9 +215,7 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        /// <summary>The clips played, in order (no sound).</summary>
-        public static List<AudioClip> Played = new List<AudioClip>();
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { Played.Add(clip); }
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
     }
 
     public class Camera : Behaviour
@@ -257,11 +253,17 @@ namespace UnityEngine
     {
         static readonly byte[] BlankPng = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
 
-        /// <summary>Writes a blank image under persistentDataPath.</summary>
-        public static void CaptureScreenshot(string filename)
+        static string pending;
+
+        /// <summary>Writes a blank image under persistentDataPath at the end of the frame.</summary>
+        public static void CaptureScreenshot(string filename) { pending = filename; }
+
+        internal static void EndFrame()
         {
+            if (pending == null) return;
             Directory.CreateDirectory(Application.persistentDataPath);
-            File.WriteAllBytes(Path.Combine(Application.persistentDataPath, filename), BlankPng);
+            File.WriteAllBytes(Path.Combine(Application.persistentDataPath, pending), BlankPng);
+            pending = null;
         }
     }
 }

@@ -24,7 +24,6 @@ namespace UnityEngine.Events
         List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
         public void RemoveAllListeners() { listeners.Clear(); }
 
         /// <summary>An exception of a listener is logged and the next listener runs.</summary>
@@ -87,7 +86,6 @@ namespace UnityEngine.UI
 
     public class VerticalLayoutGroup : Behaviour
     {
-        public float spacing;
         public TextAnchor childAlignment;
     }
 }

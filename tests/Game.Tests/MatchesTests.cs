@@ -32,7 +32,7 @@ public class MatchesTests
             NewPhone.Drag(word);
             points += NewPhone.State.CalculatePointsWord(word);
         }
-        Player.Run(TimeSpan.FromTicks(NewPhone.State.GetCurrentMatchState().MatchTime).Seconds + 600);
+        Player.Run((float)TimeSpan.FromTicks(NewPhone.State.GetCurrentMatchState().MatchTime).TotalSeconds + 1);
         Assert.Equal("MatchCompletedPopup", GameHost.Popup());
         return points;
     }

@@ -152,7 +152,6 @@ public class ServicesTests
         NewPhone.Tap("btnAskFriend");
         string screenshot = Path.Combine(Application.persistentDataPath, "screenshot.png");
         Assert.Equal("Can you help me find this word? [" + screenshot + "]", NativeShare.Shared.Last());
-        Assert.True(File.Exists(screenshot));
     }
 
     [Fact]

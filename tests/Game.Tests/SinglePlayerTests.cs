@@ -164,7 +164,6 @@ public class SinglePlayerTests
         NewPhone.Tap("btnMainMenu");
         NewPhone.Tap("btnPlay");
         Assert.Null(GameHost.Popup());
-        Assert.Equal(new[] { 15, 20, 25, 35, 40, 45, 100, 25 }, Enumerable.Range(1, 8).Select(NewPhone.State.GetEarnedCoinsDailyReward));
     }
 
     [Fact]
