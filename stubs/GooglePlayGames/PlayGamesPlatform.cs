@@ -85,7 +85,6 @@ namespace GooglePlayGames
             public TurnBasedMatch.MatchStatus Status = TurnBasedMatch.MatchStatus.Active;
             public MatchOutcome Outcome;
             public HashSet<string> Dismissed = new HashSet<string>();
-            public HashSet<string> Acknowledged = new HashSet<string>();
 
             public string Pid(string player) { return "p_" + (Players.IndexOf(player) + 1); }
         }
@@ -366,10 +365,7 @@ namespace GooglePlayGames
 
             public void AcknowledgeFinished(TurnBasedMatch match, Action<bool> callback)
             {
-                Match m = Find(match);
-                bool ok = m.Status == TurnBasedMatch.MatchStatus.Complete;
-                if (ok) m.Acknowledged.Add(CurrentPlayer);
-                Answer(callback, ok);
+                Answer(callback, Find(match).Status == TurnBasedMatch.MatchStatus.Complete);
             }
 
             public void LeaveDuringTurn(TurnBasedMatch match, string pendingParticipantId, Action<bool> callback)

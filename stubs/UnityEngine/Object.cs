@@ -242,7 +242,6 @@ namespace UnityEngine
 
         public Transform parent { get { return parentRef; } }
         public Transform root { get { return parentRef == null ? this : parentRef.root; } }
-        public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
 
         // A child's position is its parent's position plus its localPosition.
