@@ -49,6 +49,7 @@ public class AnimationScript : MonoBehaviour
 
         //Initiate the Animation clip and set the default values
         AnimationClip clip = new AnimationClip();
+        clip.legacy = true;
 
         //use the bultin method to set curve in the newly created animation clip.
         clip.SetCurve("", typeof(Transform), "localPosition.y", curve);

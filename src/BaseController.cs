@@ -440,11 +440,11 @@ public class BaseController : MonoBehaviour
 				GameObject btnShowVideoRewardedMatch = UtilityScript.FindGameObject(popup, "btnShowVideoRewardedMatch");
 				TimeSpan oTimeSpan = DateTime.Now.Subtract(new DateTime(GameStateScript.Instance.GameState.LastRewardedVideoDateAndTime));
 				// The video is offered only when an ad is ready, coins are at or under the cap,
-				// today's count is at or under the daily maximum, and enough time has passed since
+				// today's count is under the daily maximum, and enough time has passed since
 				// the last video.
 				bool rewardedVideoAvailable = SingletonController.Instance.RewardedVideoAvailable &&
 					GameStateScript.Instance.GameState.CurrentCoins <= GameStateScript.MAX_COINS_FOR_REWARDED_VIDEO &&
-					GameStateScript.Instance.GameState.CountRewardedVideos <= GameStateScript.MAX_REWARDED_VIDEOS_PER_DAY &&
+					GameStateScript.Instance.GameState.CountRewardedVideos < GameStateScript.MAX_REWARDED_VIDEOS_PER_DAY &&
 					oTimeSpan >= GameStateScript.TIME_BETWEEN_REWARDED_VIDEOS;
 				btnShowVideoRewardedMatch.SetActive(rewardedVideoAvailable && match.Status != TurnBasedMatch.MatchStatus.Complete);
 

@@ -232,7 +232,7 @@ public class GameController : BaseController
         System.TimeSpan timeSpanVideoRewarded = DateTime.Now.Subtract(new DateTime(GameStateScript.Instance.GameState.LastRewardedVideoDateAndTime));
         if (SingletonController.Instance.RewardedVideoAvailable
             && GameStateScript.Instance.GameState.CurrentCoins <= GameStateScript.MAX_COINS_FOR_REWARDED_VIDEO
-            && GameStateScript.Instance.GameState.CountRewardedVideos <= GameStateScript.MAX_REWARDED_VIDEOS_PER_DAY
+            && GameStateScript.Instance.GameState.CountRewardedVideos < GameStateScript.MAX_REWARDED_VIDEOS_PER_DAY
             && timeSpanVideoRewarded >= GameStateScript.TIME_BETWEEN_REWARDED_VIDEOS)
         {
             if (!IsRewardedVideoButtonVisible())
@@ -299,10 +299,11 @@ public class GameController : BaseController
                         selectedInstanceIDs = new List<int>();
                         selectedInstanceIDs.Add(hit.gameObject.GetInstanceID());
 
+                        RemoveAllLianas();
                         createdLianas = new List<Image>();
 
                         var txtLetter = hit.gameObject.GetComponentInChildren<Text>();
-                        currentWord += txtLetter.text;
+                        currentWord = txtLetter.text;
                         RefreshWordFeedback();
                         pnlCurrentWord.SetActive(true);
                         RefreshCurrentWordSize();
@@ -957,7 +958,7 @@ public class GameController : BaseController
                 System.TimeSpan timeSpanVideoRewarded = DateTime.Now.Subtract(new DateTime(GameStateScript.Instance.GameState.LastRewardedVideoDateAndTime));
                 var enableVideoRewarded = SingletonController.Instance.RewardedVideoAvailable
                             && GameStateScript.Instance.GameState.CurrentCoins <= GameStateScript.MAX_COINS_FOR_REWARDED_VIDEO
-                            && GameStateScript.Instance.GameState.CountRewardedVideos <= GameStateScript.MAX_REWARDED_VIDEOS_PER_DAY
+                            && GameStateScript.Instance.GameState.CountRewardedVideos < GameStateScript.MAX_REWARDED_VIDEOS_PER_DAY
                             && timeSpanVideoRewarded >= GameStateScript.TIME_BETWEEN_REWARDED_VIDEOS;
                 goBtnShowVideoRewarded.SetActive(enableVideoRewarded);
                 if (!enableVideoRewarded)
@@ -992,7 +993,7 @@ public class GameController : BaseController
         var difference = DateTime.Now.Subtract(new DateTime(GameStateScript.Instance.GameState.LastCorrectWordDateAndTime));
         if (difference > GameStateScript.TIME_POPUP_ANIMATION_SHOW_LETTER_STUCK)
         {
-            if (GameStateScript.Instance.GameState.CurrentCoins > 25)
+            if (GameStateScript.Instance.GameState.CurrentCoins >= 25)
             {
                 StartCoroutine(ShowSinglePopupAnimation(btnShowLetter));
             }

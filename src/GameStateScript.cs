@@ -735,7 +735,7 @@ public class GameStateScript : MonoBehaviour
                 }
                 else
                 {
-                    placement = (uint)(participantId + 1);
+                    placement = 1;
                 }
                 outcome.SetParticipantResult(participant.ParticipantId, pRes, placement);
             }

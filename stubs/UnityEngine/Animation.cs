@@ -1,5 +1,6 @@
 // Stand-in for Unity's legacy Animation, AnimationClip and AnimationCurve: while a clip plays, its
-// curves drive the named localPosition fields (a plain stand-in).
+// curves drive the named localPosition fields (a plain stand-in). As in Unity, only a clip marked
+// legacy plays on an Animation component.
 using System;
 using System.Collections.Generic;
 
@@ -26,6 +27,8 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         internal List<KeyValuePair<string, AnimationCurve>> curves = new List<KeyValuePair<string, AnimationCurve>>();
+
+        public bool legacy;
 
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
         {
@@ -70,6 +73,11 @@ namespace UnityEngine
         public bool Play(string animation)
         {
             AnimationState s = states[animation];
+            if (!s.clip.legacy)
+            {
+                Debug.LogError("The AnimationClip '" + animation + "' used by the Animation component must be marked as Legacy.");
+                return false;
+            }
             s.time = 0;
             s.playing = true;
             Apply(s);
