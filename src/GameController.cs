@@ -556,14 +556,14 @@ public class GameController : BaseController
             CheckAchievements();
             RefreshHiddenWordsFound();
             StartCoroutine(ShowSinglePopupAnimation(btnHiddenWords.gameObject));
-            if (GameStateScript.Instance.GameStateByLanguage.HiddenWordsFound == 50)
+            if (GameStateScript.Instance.GameStateByLanguage.HiddenWordsFound == GameStateScript.N_HIDDEN_WORDS_FOR_REWARD)
             {
-                GameStateScript.Instance.GameState.CurrentCoins += 25;
+                GameStateScript.Instance.GameState.CurrentCoins += GameStateScript.FREE_COINS_EARNED_HIDDEN_WORDS;
                 GameStateScript.Instance.SaveGameState();
-                print(string.Format("Hidden Words Earn {0} Coins", 25));
+                print(string.Format("Hidden Words Earn {0} Coins", GameStateScript.FREE_COINS_EARNED_HIDDEN_WORDS));
                 GameStateScript.Instance.GameStateByLanguage.HiddenWordsFound = 0;
                 GameStateScript.Instance.SaveGameStateByLanguage();
-                Assets.Scripts.General.AnalyticsWrapper.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "Coins", 25, "In Game Earn", "Hidden Words Reward");
+                Assets.Scripts.General.AnalyticsWrapper.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "Coins", GameStateScript.FREE_COINS_EARNED_HIDDEN_WORDS, "In Game Earn", "Hidden Words Reward");
 
                 PlayHiddenWordsCoinsAnimation(() =>
                 {
@@ -790,7 +790,7 @@ public class GameController : BaseController
         UtilityScript.ChangePosition(coins.transform, (int)piontCoins.x - (int)(rtfCoins.rect.width / 2), (int)(piontCoins.y));
         var rtfbtnShop = (RectTransform)btnOpenShop.transform;
         coins.PauseTweens();
-        Uween.Back.EaseOutBack(Uween.TweenXY.Add(coins, 1f, btnOpenShop.transform.localPosition.x, btnOpenShop.transform.localPosition.y - rtfbtnShop.rect.height)).Then(() =>
+        Uween.Back.EaseOutBack(Uween.TweenXY.Add(coins, COINS_ANIMATION_TIME, btnOpenShop.transform.localPosition.x, btnOpenShop.transform.localPosition.y - rtfbtnShop.rect.height)).Then(() =>
         {
             if (callback != null)
             {
@@ -810,7 +810,7 @@ public class GameController : BaseController
         UtilityScript.ChangePosition(coins.transform, (int)(btnHiddenWords.transform.localPosition.x), (int)(btnHiddenWords.transform.localPosition.y));
         var rtfbtnShop = (RectTransform)btnOpenShop.transform;
         coins.PauseTweens();
-        Uween.Back.EaseOutBack(Uween.TweenXY.Add(coins, 1f, btnOpenShop.transform.localPosition.x, btnOpenShop.transform.localPosition.y - rtfbtnShop.rect.height)).Then(() =>
+        Uween.Back.EaseOutBack(Uween.TweenXY.Add(coins, COINS_ANIMATION_TIME, btnOpenShop.transform.localPosition.x, btnOpenShop.transform.localPosition.y - rtfbtnShop.rect.height)).Then(() =>
         {
             if (callback != null)
             {
@@ -836,7 +836,7 @@ public class GameController : BaseController
 
     void RefreshHiddenWordsFound()
     {
-        txtHiddenWordsFound.text = string.Format("{0}/{1}", GameStateScript.Instance.GameStateByLanguage.HiddenWordsFound, 50);
+        txtHiddenWordsFound.text = string.Format("{0}/{1}", GameStateScript.Instance.GameStateByLanguage.HiddenWordsFound, GameStateScript.N_HIDDEN_WORDS_FOR_REWARD);
     }
 
     IEnumerator CorrectWordGuessedFeedback(string word, bool tutorialStep1 = false)
@@ -993,11 +993,11 @@ public class GameController : BaseController
         var difference = DateTime.Now.Subtract(new DateTime(GameStateScript.Instance.GameState.LastCorrectWordDateAndTime));
         if (difference > GameStateScript.TIME_POPUP_ANIMATION_SHOW_LETTER_STUCK)
         {
-            if (GameStateScript.Instance.GameState.CurrentCoins >= 25)
+            if (GameStateScript.Instance.GameState.CurrentCoins >= GameStateScript.COST_SHOW_LETTER)
             {
                 StartCoroutine(ShowSinglePopupAnimation(btnShowLetter));
             }
-            else if (GameStateScript.Instance.GameState.CurrentCoins < 25)
+            else if (GameStateScript.Instance.GameState.CurrentCoins < GameStateScript.COST_SHOW_LETTER)
             {
                 StartCoroutine(ShowSinglePopupAnimation(btnShowLetter));
             }
@@ -1236,17 +1236,17 @@ public class GameController : BaseController
                 break;
             case "btnShowLetter":
                 Debug.Log("Click Show Letter (Game Screen)");
-                if (GameStateScript.Instance.GameState.CurrentCoins >= 25)
+                if (GameStateScript.Instance.GameState.CurrentCoins >= GameStateScript.COST_SHOW_LETTER)
                 {
                     int index1, index2;
                     if (GameStateScript.Instance.ShowLetter(out index1, out index2))
                     {
                         ShowLetter(index1, index2);
-                        GameStateScript.Instance.GameState.CurrentCoins -= 25;
+                        GameStateScript.Instance.GameState.CurrentCoins -= GameStateScript.COST_SHOW_LETTER;
                         GameStateScript.Instance.SaveGameState();
                         RefreshLevelAndCoins();
                         var word = GameStateScript.Instance.GetCurrentLevel().Words[index1];
-                        Assets.Scripts.General.AnalyticsWrapper.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Sink, "Coins", 25, "Show Letter", word);
+                        Assets.Scripts.General.AnalyticsWrapper.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Sink, "Coins", GameStateScript.COST_SHOW_LETTER, "Show Letter", word);
                         Debug.Log("Spend Coins Show Letter (Game Screen)");
                     }
                 }
@@ -1307,7 +1307,7 @@ public class GameController : BaseController
             case "btnConfirmRate":
                 Debug.Log("Confirm Rate (Game Screen)");
                 ClosePopup(POPUP_ASK_RATE);
-                GameStateScript.Instance.GameState.NLevelsFromAskingRating = -1;
+                GameStateScript.Instance.GameState.NLevelsFromAskingRating = GameStateScript.N_RATE_DONE;
                 GameStateScript.Instance.SaveGameState();
                 ShowMarketForRating();
                 break;
@@ -1393,10 +1393,10 @@ public class GameController : BaseController
                 break;
             case "btnGetAchievementCoins":
                 ClosePopup(POPUP_ACHIEVEMENT_COMPLETED);
-                GameStateScript.Instance.GameState.CurrentCoins += 25;
+                GameStateScript.Instance.GameState.CurrentCoins += GameStateScript.FREE_COINS_ACHIEVEMENT;
                 GameStateScript.Instance.SaveGameState();
-                print(string.Format("Achievement Earn {0} Coins", 25));
-                Assets.Scripts.General.AnalyticsWrapper.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "Coins", 25, "In Game Earn", "Achievement");
+                print(string.Format("Achievement Earn {0} Coins", GameStateScript.FREE_COINS_ACHIEVEMENT));
+                Assets.Scripts.General.AnalyticsWrapper.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "Coins", GameStateScript.FREE_COINS_ACHIEVEMENT, "In Game Earn", "Achievement");
 
                 PlayEarnCoinSound();
                 RefreshLevelAndCoins();
@@ -1443,7 +1443,7 @@ public class GameController : BaseController
              (popup) =>
              {
                  Text txtHiddenWordsCount = UtilityScript.FindGameObject(popup, "HiddenWordsCount").GetComponent<Text>();
-                 txtHiddenWordsCount.text = string.Format("{0}/{1}", GameStateScript.Instance.GameStateByLanguage.HiddenWordsFound, 50);
+                 txtHiddenWordsCount.text = string.Format("{0}/{1}", GameStateScript.Instance.GameStateByLanguage.HiddenWordsFound, GameStateScript.N_HIDDEN_WORDS_FOR_REWARD);
                  GameObject goMessage0 = UtilityScript.FindGameObject(popup, "Message0");
                  goMessage0.SetActive(GameStateScript.Instance.GameState.FirstTimeGuessedHiddenWordDone == FirstTimeGuessedHiddenWordEnum.First);
              },
@@ -1459,7 +1459,7 @@ public class GameController : BaseController
         {
             positions[i] = letters[i].GetComponent<RectTransform>().anchoredPosition;
             Uween.Back.EaseOutBack(Uween.TweenXY.Add(letters[i], 0.5f, 0f, 0f));
-            Uween.TweenRZ.Add(letters[i], 1f, 3600);
+            Uween.TweenRZ.Add(letters[i], SHUFFLE_LETTER_TIME, 3600);
         }
         yield return new WaitForSeconds(0.5f);
         Shuffle(random, positions);

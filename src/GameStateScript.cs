@@ -508,7 +508,7 @@ public class GameStateScript : MonoBehaviour
             case 5: earnedCoins = 40; break;
             case 6: earnedCoins = 45; break;
             case 7: earnedCoins = 100; break;
-            default: earnedCoins = 25; break;
+            default: earnedCoins = FREE_COINS_EARNED_DAILY; break;
         }
         return earnedCoins;
     }
