@@ -27,7 +27,7 @@ public class AnimationScript : MonoBehaviour
     /// </summary>
     public void ShowHideGrayout(int show)
     {
-        GrayoutBackground.SetActive(show == 1 ? true : false);
+        GrayoutBackground.SetActive(show == 1);
     }
     /// <summary>
     /// Rebuilds the clip on each call and slides PopupWindow's local y from 1100 to 0 over 3

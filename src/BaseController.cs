@@ -179,7 +179,7 @@ public class BaseController : MonoBehaviour
 		// Switches the CanvasScaler match mode on aspect ratio, with 5:3 as the cut-off. 1024x768
 		// (1.33) is below it, so height is matched (1.0). 1080x1920 portrait (1.78) is above it,
 		// so width is matched (0.0).
-		if ((float)Screen.height / (float)Screen.width < 1.6666666f)
+		if ((float)Screen.height / Screen.width < 1.6666666f)
 			CanvasScaler.matchWidthOrHeight = 1.0f;
 		else
 			CanvasScaler.matchWidthOrHeight = 0.0f;
@@ -263,14 +263,13 @@ public class BaseController : MonoBehaviour
 		// back to 1. That is about 5.25 s in total, and it ends on the scaled-up step.
 		for(int t = 0; t < 15; t++)
 		{
-			int intT = t;
-			if(intT % 2 == 0)
+			if(t % 2 == 0)
 			{
-				Uween.Back.EaseOutBack<Uween.TweenSXY>(Uween.TweenSXY.Add(gameObject, duration, (Vector2)GameStateScript.ScaleToButtonPopup));
+				Uween.Back.EaseOutBack(Uween.TweenSXY.Add(gameObject, duration, GameStateScript.ScaleToButtonPopup));
 			}
 			else
 			{
-				Uween.Back.EaseOutBack<Uween.TweenSXY>(Uween.TweenSXY.Add(gameObject, duration, 1.0f));
+				Uween.Back.EaseOutBack(Uween.TweenSXY.Add(gameObject, duration, 1.0f));
 			}
 			yield return new WaitForSeconds(duration);
 		}
@@ -399,7 +398,7 @@ public class BaseController : MonoBehaviour
 				GameObject pnlResultItem = Resources.Load<GameObject>("Prefabs/pnlResultItem");
 				foreach (string word in words)
 				{
-					GameObject itemResultObject = UnityEngine.Object.Instantiate(pnlResultItem, pnlResultsList.transform, false) as GameObject;
+					GameObject itemResultObject = UnityEngine.Object.Instantiate(pnlResultItem, pnlResultsList.transform, false);
 
 					Text lblYourWord = UtilityScript.FindGameObject(itemResultObject, "lblYourWord").GetComponent<Text>();
 					Text lblYourPoints = UtilityScript.FindGameObject(itemResultObject, "lblYourPoints").GetComponent<Text>();
@@ -907,11 +906,7 @@ public class BaseController : MonoBehaviour
 
 	protected void OpenHelpPopup(bool automaticFirstShow)
 	{
-		string helpPopupName;
-
-		helpPopupName = POPUP_HELP;
-
-		this.OpenPopup(helpPopupName, 
+		this.OpenPopup(POPUP_HELP, 
 		delegate (GameObject popup)
 		{
 		}, 
@@ -1056,7 +1051,7 @@ public class BaseController : MonoBehaviour
 		UtilityScript.ChangePositionX(popup.transform, 0);
 		this.PlayOpenClosePopupSound();
 
-		Uween.Back.EaseOutBack<Uween.TweenXY>(Uween.TweenXY.Add(popup, POPUP_SHOW_TIME, 0.0f, 0.0f)).Then(delegate()
+		Uween.Back.EaseOutBack(Uween.TweenXY.Add(popup, POPUP_SHOW_TIME, 0.0f, 0.0f)).Then(delegate()
 		{
 			// After animation callback
 			if (afterAnimCallback != null)
@@ -1073,7 +1068,7 @@ public class BaseController : MonoBehaviour
 		{
 			// Loaded from Resources under "PopupPrefabs/" by prefab name, created once, then
 			// reused from the dictionary.
-			pPopup = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("PopupPrefabs/" + popupPrefabName));
+			pPopup = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PopupPrefabs/" + popupPrefabName));
 			pPopup.transform.SetParent(GameObject.Find("Canvas").transform, false);
 			// Move outside the screen
 			UtilityScript.ChangePositionX(pPopup.transform, -2000);
@@ -1132,7 +1127,7 @@ public class BaseController : MonoBehaviour
 			// Stops the open tween if it is still running, so the close tween takes over.
 			Uween.FluentSyntax.PauseTweens(pPopup);
 			// Eases back to Y 2000 over 0.5 s. The popup stays cached and is not destroyed.
-			Uween.Back.EaseOutBack<Uween.TweenXY>(Uween.TweenXY.Add(pPopup, POPUP_HIDE_TIME, 0.0f, POPUP_START_Y)).Then(delegate()
+			Uween.Back.EaseOutBack(Uween.TweenXY.Add(pPopup, POPUP_HIDE_TIME, 0.0f, POPUP_START_Y)).Then(delegate()
 			{
 				if (callback != null)
 				{

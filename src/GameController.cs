@@ -351,13 +351,13 @@ public class GameController : BaseController
                                     {
                                         Debug.Log("Missing Word " + msg + " (Game Screen)");
                                         currentMissingWord = msg;
-                                        OpenPopup(POPUP_MISSING_WORD, new System.Action<GameObject>((popup) =>
+                                        OpenPopup(POPUP_MISSING_WORD, (popup) =>
                                         {
                                             Text txtWord = UtilityScript.FindGameObject(popup, "Word").GetComponent<Text>();
                                             txtWord.text = currentMissingWord;
-                                        }), new System.Action<GameObject>((popup) =>
+                                        }, (popup) =>
                                         {
-                                        }));
+                                        });
                                     }
                                     dInvalidWordsCount[msg]++;
                                 }
@@ -478,7 +478,7 @@ public class GameController : BaseController
 
     void CreateLiana()
     {
-        currentLiana = (Instantiate(lianaPrefab) as GameObject).GetComponent<Image>();
+        currentLiana = Instantiate(lianaPrefab).GetComponent<Image>();
         currentLiana.transform.position = startTouchPosition;
         currentLiana.transform.SetParent(pnlBoards.transform, true);
         currentLiana.enabled = false;

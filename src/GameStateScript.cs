@@ -260,7 +260,7 @@ public class GameStateScript : MonoBehaviour
         int days = (DateTime.Today.Subtract(new DateTime(this.GameState.LastDailyRewardDate)).Days);
         if (days > 0)
         {
-            ret = this.GameState.LastDailyRewardDay + 1; ;
+            ret = this.GameState.LastDailyRewardDay + 1;
         }
         return ret;
     }
@@ -1293,7 +1293,7 @@ public class GameStateScript : MonoBehaviour
             {
                 dictHiddenWords.AddRange(gameLevel.Words);
             }
-            gll.DictHiddenWords = dictHiddenWords.Distinct().Select(hw => hw).ToDictionary(key => key, value => false);
+            gll.DictHiddenWords = dictHiddenWords.Distinct().ToDictionary(key => key, value => false);
             GameLevelLanguages.Add(gll.LanguageName, gll);
         }
     }
