@@ -4,7 +4,7 @@
 public static class AchievementsConsts
 {
     public const string OneHundred = "achievement_words_100";
-    public const string Twohundred = "achievement_words_200";
+    public const string TwoHundred = "achievement_words_200";
     public const string FiveHundred = "achievement_words_500";
     public const string OneThousand = "achievement_words_1000";
     public const string OneThousandFiveHundred = "achievement_words_1500";

@@ -322,35 +322,35 @@ public class GameController : BaseController
                 wordSelectionStarted = false;
                 selectedInstanceIDs = null;
                 RemoveAllLianas();
-                var msg = currentWord;
-                if (msg.Length > 1)
+                var word = currentWord;
+                if (word.Length > 1)
                 {
-                    if (GameStateScript.Instance.WordExistsInSolutions(msg))
+                    if (GameStateScript.Instance.WordExistsInSolutions(word))
                     {
-                        StartCoroutine(CorrectWordGuessedFeedback(msg, false));
+                        StartCoroutine(CorrectWordGuessedFeedback(word, false));
                     }
-                    else if (GameStateScript.Instance.WordExistsInHiddenWords(msg))
+                    else if (GameStateScript.Instance.WordExistsInHiddenWords(word))
                     {
-                        StartCoroutine(CorrectHiddenWordGuessedFeedback(msg));
+                        StartCoroutine(CorrectHiddenWordGuessedFeedback(word));
                     }
                     else
                     {
                         StartCoroutine(WrongWordGuessedFeedback());
-                        if (msg.Length >= 3)
+                        if (word.Length >= 3)
                         {
-                            if (!GameStateScript.Instance.GameStateByLanguage.ReportedMissingWords.Contains(msg))
+                            if (!GameStateScript.Instance.GameStateByLanguage.ReportedMissingWords.Contains(word))
                             {
                                 int invalidWordCount;
-                                if (!dInvalidWordsCount.TryGetValue(msg, out invalidWordCount))
+                                if (!dInvalidWordsCount.TryGetValue(word, out invalidWordCount))
                                 {
-                                    dInvalidWordsCount.Add(msg, 1);
+                                    dInvalidWordsCount.Add(word, 1);
                                 }
                                 else
                                 {
                                     if (invalidWordCount == 1)
                                     {
-                                        Debug.Log("Missing Word " + msg + " (Game Screen)");
-                                        currentMissingWord = msg;
+                                        Debug.Log("Missing Word " + word + " (Game Screen)");
+                                        currentMissingWord = word;
                                         OpenPopup(POPUP_MISSING_WORD, (popup) =>
                                         {
                                             Text txtWord = UtilityScript.FindGameObject(popup, "Word").GetComponent<Text>();
@@ -359,7 +359,7 @@ public class GameController : BaseController
                                         {
                                         });
                                     }
-                                    dInvalidWordsCount[msg]++;
+                                    dInvalidWordsCount[word]++;
                                 }
                             }
                         }
@@ -735,9 +735,9 @@ public class GameController : BaseController
         }
         else if (count >= 200)
         {
-            if (!GameStateScript.Instance.GameState.AchievementsDone.Contains(AchievementsConsts.Twohundred))
+            if (!GameStateScript.Instance.GameState.AchievementsDone.Contains(AchievementsConsts.TwoHundred))
             {
-                ShowAchievementPopup(AchievementsConsts.Twohundred, 200);
+                ShowAchievementPopup(AchievementsConsts.TwoHundred, 200);
             }
         }
         else if (count >= 100)
@@ -785,9 +785,9 @@ public class GameController : BaseController
         var pnlRuntimeObjects = GameObject.Find("RuntimeObjects");
         var coins = UtilityScript.FindGameObject(pnlRuntimeObjects, "Coins");
         var guessedTexts = wordScript.GetComponentsInChildren<Text>();
-        var piontCoins = pnlRuntimeObjects.transform.InverseTransformPoint(guessedTexts[0].transform.TransformPoint(0, 0, 0));
+        var pointCoins = pnlRuntimeObjects.transform.InverseTransformPoint(guessedTexts[0].transform.TransformPoint(0, 0, 0));
         var rtfCoins = (RectTransform)coins.transform;
-        UtilityScript.ChangePosition(coins.transform, (int)piontCoins.x - (int)(rtfCoins.rect.width / 2), (int)(piontCoins.y));
+        UtilityScript.ChangePosition(coins.transform, (int)pointCoins.x - (int)(rtfCoins.rect.width / 2), (int)(pointCoins.y));
         var rtfbtnShop = (RectTransform)btnOpenShop.transform;
         coins.PauseTweens();
         Uween.Back.EaseOutBack(Uween.TweenXY.Add(coins, COINS_ANIMATION_TIME, btnOpenShop.transform.localPosition.x, btnOpenShop.transform.localPosition.y - rtfbtnShop.rect.height)).Then(() =>
@@ -1238,14 +1238,14 @@ public class GameController : BaseController
                 Debug.Log("Click Show Letter (Game Screen)");
                 if (GameStateScript.Instance.GameState.CurrentCoins >= GameStateScript.COST_SHOW_LETTER)
                 {
-                    int index1, index2;
-                    if (GameStateScript.Instance.ShowLetter(out index1, out index2))
+                    int wordIndex, letterIndex;
+                    if (GameStateScript.Instance.ShowLetter(out wordIndex, out letterIndex))
                     {
-                        ShowLetter(index1, index2);
+                        ShowLetter(wordIndex, letterIndex);
                         GameStateScript.Instance.GameState.CurrentCoins -= GameStateScript.COST_SHOW_LETTER;
                         GameStateScript.Instance.SaveGameState();
                         RefreshLevelAndCoins();
-                        var word = GameStateScript.Instance.GetCurrentLevel().Words[index1];
+                        var word = GameStateScript.Instance.GetCurrentLevel().Words[wordIndex];
                         Assets.Scripts.General.AnalyticsWrapper.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Sink, "Coins", GameStateScript.COST_SHOW_LETTER, "Show Letter", word);
                         Debug.Log("Spend Coins Show Letter (Game Screen)");
                     }

@@ -42,12 +42,12 @@ public class GameStateByLanguageEntity
     {
         get
         {
-            // Integer division rounds down to the start of a block of 50, e.g. index 73 gives c =
-            // 50 and "Level 51-100".
-            int c = (CurrentLevelIndex / 50) * 50;
-            int a = c + 1;
-            int b = a + 50 - 1;
-            return "Level " + a + "-" + b;
+            // Integer division rounds down to the start of a block of 50, e.g. index 73 gives
+            // blockStart = 50 and "Level 51-100".
+            int blockStart = (CurrentLevelIndex / 50) * 50;
+            int firstLevel = blockStart + 1;
+            int lastLevel = firstLevel + 50 - 1;
+            return "Level " + firstLevel + "-" + lastLevel;
         }
     }
 }

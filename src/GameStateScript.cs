@@ -713,16 +713,16 @@ public class GameStateScript : MonoBehaviour
         }
         else
         {
-            int winnerId = this.GetWinnerPIndex(oMatch, oMatchState);
+            int winnerIndex = this.GetWinnerPIndex(oMatch, oMatchState);
             MatchOutcome outcome = new MatchOutcome();
             foreach (Participant participant in oMatch.Participants)
             {
-                int participantId = GetParticipantIdIndex(oMatchState, participant.ParticipantId);
+                int participantIndex = GetParticipantIdIndex(oMatchState, participant.ParticipantId);
                 MatchOutcome.ParticipantResult pRes = MatchOutcome.ParticipantResult.Tie;
                 uint placement = 1;
-                if (winnerId != -1)
+                if (winnerIndex != -1)
                 {
-                    if (winnerId == participantId)
+                    if (winnerIndex == participantIndex)
                     {
                         pRes = MatchOutcome.ParticipantResult.Win;
                         placement = 1;
@@ -758,24 +758,24 @@ public class GameStateScript : MonoBehaviour
     public int GetWinnerPIndex(TurnBasedMatch match, MatchStateEntity matchState)
     {
         int winnerPIndex = -1;
-        int pWords = -1;
+        int maxPoints = -1;
         foreach (Participant participant in match.Participants)
         {
             int wordsCount;
             int pPoints = this.CalculatePointsMatchState(matchState, participant.ParticipantId, out wordsCount);
-            if (pWords == -1)
+            if (maxPoints == -1)
             {
-                pWords = pPoints;
+                maxPoints = pPoints;
                 winnerPIndex = GetParticipantIdIndex(matchState, participant.ParticipantId);
             }
-            else if (pPoints > pWords)
+            else if (pPoints > maxPoints)
             {
-                pWords = pPoints;
+                maxPoints = pPoints;
                 winnerPIndex = GetParticipantIdIndex(matchState, participant.ParticipantId);
             }
-            else if (pPoints == pWords)
+            else if (pPoints == maxPoints)
             {
-                pWords = -1;
+                maxPoints = -1;
                 winnerPIndex = -1;
             }
         }
@@ -818,18 +818,18 @@ public class GameStateScript : MonoBehaviour
 
         this.MatchWordStates = new LevelWordState[this.MatchWords.Count];
 
-        for (int z = 0; z < this.MatchWordStates.Length; z++)
+        for (int i = 0; i < this.MatchWordStates.Length; i++)
         {
-            this.MatchWordStates[z] = new LevelWordState();
-            LevelWordState wordState = this.MatchWordStates[z];
-            wordState.Word = this.MatchWords[z];
+            this.MatchWordStates[i] = new LevelWordState();
+            LevelWordState wordState = this.MatchWordStates[i];
+            wordState.Word = this.MatchWords[i];
             wordState.Guessed = false;
             wordState.RewardCoins = 0;
-            string word = this.MatchWords[z];
+            string word = this.MatchWords[i];
             wordState.LetterStates = new bool[word.Length];
-            for (int in1 = 0; in1 < wordState.LetterStates.Length; in1++)
+            for (int j = 0; j < wordState.LetterStates.Length; j++)
             {
-                wordState.LetterStates[in1] = false;
+                wordState.LetterStates[j] = false;
             }
         }
 
@@ -1079,11 +1079,11 @@ public class GameStateScript : MonoBehaviour
     {
         foreach (var pair in this.GameLevelLanguages)
         {
-            var n = pair.Value.GameLevels.Where(x => x.Words.Length >= 7 && x.Words.Max(y => y.Length) >= 5).ToList();
-            int third = n.Count / 3;
-            Debug.LogFormat("{0}) Easy   => {1} - {2} ({3})", pair.Key, n.Take(third).Min(x => x.NLevel), n.Take(third).Max(x => x.NLevel), third);
-            Debug.LogFormat("{0}) Medium => {1} - {2} ({3})", pair.Key, n.Skip(third).Take(third).Min(x => x.NLevel), n.Skip(third).Take(third).Max(x => x.NLevel), third);
-            Debug.LogFormat("{0}) Hard   => {1} - {2} ({3})", pair.Key, n.Skip(third * 2).Min(x => x.NLevel), n.Skip(third * 2).Max(x => x.NLevel), n.Count - third * 2);
+            var levels = pair.Value.GameLevels.Where(x => x.Words.Length >= 7 && x.Words.Max(y => y.Length) >= 5).ToList();
+            int third = levels.Count / 3;
+            Debug.LogFormat("{0}) Easy   => {1} - {2} ({3})", pair.Key, levels.Take(third).Min(x => x.NLevel), levels.Take(third).Max(x => x.NLevel), third);
+            Debug.LogFormat("{0}) Medium => {1} - {2} ({3})", pair.Key, levels.Skip(third).Take(third).Min(x => x.NLevel), levels.Skip(third).Take(third).Max(x => x.NLevel), third);
+            Debug.LogFormat("{0}) Hard   => {1} - {2} ({3})", pair.Key, levels.Skip(third * 2).Min(x => x.NLevel), levels.Skip(third * 2).Max(x => x.NLevel), levels.Count - third * 2);
         }
     }
 
@@ -1095,21 +1095,21 @@ public class GameStateScript : MonoBehaviour
         ms.DisplayNames = displayNames;
         ms.Variant = (uint)this.GameStateByLanguage.LastDifficulty;
         GameLevelLanguageEntity gameLevelsData = this.GameLevelLanguages[this.GameState.CurrentLanguage.ToString()];
-        var n = gameLevelsData.GameLevels.Where(x => x.Words.Length >= 7 && x.Words.Max(y => y.Length) >= 5).ToList();
-        int third = n.Count / 3;
+        var levels = gameLevelsData.GameLevels.Where(x => x.Words.Length >= 7 && x.Words.Max(y => y.Length) >= 5).ToList();
+        int third = levels.Count / 3;
         switch ((uint)this.GameStateByLanguage.LastDifficulty)
         {
             case GOOGLE_PLAY_VARIANT_EASY:
-                n = n.Take(third).OrderBy(x => Guid.NewGuid()).ToList();
+                levels = levels.Take(third).OrderBy(x => Guid.NewGuid()).ToList();
                 break;
             case GOOGLE_PLAY_VARIANT_MEDIUM:
-                n = n.Skip(third).Take(third).OrderBy(x => Guid.NewGuid()).ToList();
+                levels = levels.Skip(third).Take(third).OrderBy(x => Guid.NewGuid()).ToList();
                 break;
             case GOOGLE_PLAY_VARIANT_HARD:
-                n = n.Skip(third * 2).OrderBy(x => Guid.NewGuid()).ToList();
+                levels = levels.Skip(third * 2).OrderBy(x => Guid.NewGuid()).ToList();
                 break;
         }
-        GameLevelEntity gameLevel = n[UnityEngine.Random.Range(0, n.Count)];
+        GameLevelEntity gameLevel = levels[UnityEngine.Random.Range(0, levels.Count)];
         this.MatchLevelIndex = gameLevel.NLevel;
 
         ms.NLevel = gameLevel.NLevel;
@@ -1145,7 +1145,7 @@ public class GameStateScript : MonoBehaviour
             }
         }
 
-        ms.MatchTime = this.GetMatchTime(ms, n);
+        ms.MatchTime = this.GetMatchTime(ms, levels);
 
         return ms;
     }
@@ -1390,7 +1390,7 @@ public class GameStateScript : MonoBehaviour
         }
     }
 
-    private int GetRandomRewardCoins(string[] words, out int maxLenght)
+    private int GetRandomRewardCoins(string[] words, out int maxLength)
     {
         int min = 10;
         int max = 25;
@@ -1407,24 +1407,24 @@ public class GameStateScript : MonoBehaviour
         }
 
         int rand = UnityEngine.Random.Range(min, max);
-        int tempToRand = this.GameStateByLanguage.CurrentLevelIndex - this.GameStateByLanguage.LastRewardCoinsLevelIndex;
-        bool mustAdd = tempToRand >= rand;
+        int levelsSinceReward = this.GameStateByLanguage.CurrentLevelIndex - this.GameStateByLanguage.LastRewardCoinsLevelIndex;
+        bool mustAdd = levelsSinceReward >= rand;
         int randLetter = 0;
-        maxLenght = 0;
+        maxLength = 0;
         if (mustAdd)
         {
-            maxLenght = this.GetWordsMaxLength(words);
+            maxLength = this.GetWordsMaxLength(words);
             int min1 = 1;
-            int max1 = maxLenght;
+            int max1 = maxLength;
             if (this.GameState.CurrentCoins < FREE_COINS_EARNED_REWARDED_VIDEO)
             {
-                min1 = maxLenght;
-                max1 = maxLenght;
+                min1 = maxLength;
+                max1 = maxLength;
             }
             if (this.GameState.CurrentCoins > GameStateScript.STARTING_COINS)
             {
                 min1 = 1;
-                max1 = maxLenght / 2;
+                max1 = maxLength / 2;
             }
             randLetter = UnityEngine.Random.Range(min1, max1);
         }
