@@ -1438,7 +1438,7 @@ public class GameStateScript : MonoBehaviour
         string[] words = level.Words;
         int maxLenWord;
         int rewardLetter = GetRandomRewardCoins(words, out maxLenWord);
-        bool rewardSetted = false;
+        bool rewardSet = false;
 
         this.GameStateByLanguage.WordStates = new LevelWordState[words.Length];
 
@@ -1460,10 +1460,10 @@ public class GameStateScript : MonoBehaviour
             {
                 wordState.LetterStates[j] = false;
             }
-            if (!rewardSetted && word.Length == maxLenWord && rewardLetter > 0)
+            if (!rewardSet && word.Length == maxLenWord && rewardLetter > 0)
             {
                 wordState.RewardCoins = rewardLetter;
-                rewardSetted = true;
+                rewardSet = true;
             }
         }
 
@@ -1495,7 +1495,7 @@ public class GameStateScript : MonoBehaviour
         string[] words = this.GetCurrentLevel().Words;
         wordIndex = 0;
         letterIndex = 0;
-        bool letterStateTrued = true;
+        bool noLetterAtIndex = true;
         while (true)
         {
             LevelWordState lw = this.GameStateByLanguage.WordStates[wordIndex];
@@ -1510,7 +1510,7 @@ public class GameStateScript : MonoBehaviour
                 }
                 else
                 {
-                    letterStateTrued = false;
+                    noLetterAtIndex = false;
                 }
             }
 
@@ -1518,7 +1518,7 @@ public class GameStateScript : MonoBehaviour
             wordIndex++;
             if (wordIndex >= words.Length)
             {
-                if (letterStateTrued)
+                if (noLetterAtIndex)
                 {
                     break;
                 }
@@ -1526,7 +1526,7 @@ public class GameStateScript : MonoBehaviour
                 {
                     wordIndex = 0;
                     letterIndex++;
-                    letterStateTrued = true;
+                    noLetterAtIndex = true;
                 }
             }
         }
